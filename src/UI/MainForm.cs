@@ -73,7 +73,7 @@ namespace DravaVia.Launcher.UI
             fPanelTitle = Theme.Font(Theme.Display, 15); fStart = Theme.Font(Theme.BodyBold, 24);
             fButton = Theme.Font(Theme.Body, 12); fStatusBig = Theme.Font(Theme.BodyBold, 30);
 
-            updater = new Updater(LauncherSettings.BaseUrl(clientDir), clientDir, LauncherSettings.FallbackBaseUrl);
+            updater = new Updater(LauncherSettings.BaseUrl(clientDir), clientDir, LauncherSettings.FallbackBaseUrl(clientDir));
             // async void is correct for an event handler: RefreshStatusAsync has its own error handling
             statusTimer.Tick += async (s, e) => await RefreshStatusAsync();
         }
@@ -87,7 +87,7 @@ namespace DravaVia.Launcher.UI
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            scale = DeviceDpi / 96f;
+            using (var g = CreateGraphics()) scale = g.DpiX / 96f;
             ClientSize = new Size((int)(W * scale), (int)(H * scale));
             CenterToScreen();
         }

@@ -155,7 +155,7 @@ namespace DravaVia.Launcher.UI
             DrawCentered(g, label, font, Dark, r, tracking);
         }
 
-        public static void OutlineButton(Graphics g, RectangleF r, string label, Font font, bool hover, float tracking)
+        public static void OutlineButton(Graphics g, RectangleF r, string label, Font font, bool hover, float tracking = 1.6f)
         {
             using (var b = new SolidBrush(hover ? PanelHover : Color.FromArgb(200, 20, 15, 10))) g.FillRectangle(b, r);
             using (var p = new Pen(hover ? Accent : Bronze)) g.DrawRectangle(p, r.X, r.Y, r.Width - 1, r.Height - 1);
