@@ -42,19 +42,19 @@ namespace DravaVia.Launcher.Core
         public async Task<Manifest> GetManifestAsync(CancellationToken ct)
         {
             HttpResponseMessage response;
-            try { response = await Http.GetAsync(Url("manifest.json"), ct); }
+            try { response = await Http.GetAsync(Url("manifest.json"), ct).ConfigureAwait(false); }
             catch (Exception ex) when ((ex is HttpRequestException || ex is TaskCanceledException && !ct.IsCancellationRequested)
                                        && BaseUrl != fallbackBaseUrl)
             {
                 BaseUrl = fallbackBaseUrl;
-                response = await Http.GetAsync(Url("manifest.json"), ct);
+                response = await Http.GetAsync(Url("manifest.json"), ct).ConfigureAwait(false);
             }
-            return await ReadAsync<Manifest>(response);
+            return await ReadAsync<Manifest>(response).ConfigureAwait(false);
         }
 
         public async Task<ServerStatus> GetStatusAsync(CancellationToken ct)
         {
-            return await ReadAsync<ServerStatus>(await Http.GetAsync(Url("status.json"), ct));
+            return await ReadAsync<ServerStatus>(await Http.GetAsync(Url("status.json"), ct).ConfigureAwait(false)).ConfigureAwait(false);
         }
 
         public static bool IsNewer(LauncherInfo launcher, Version current)
@@ -69,21 +69,27 @@ namespace DravaVia.Launcher.Core
         public async Task UpdateFilesAsync(Manifest manifest, bool fullCheck, IProgress<UpdateProgress> progress, CancellationToken ct)
         {
             var files = manifest.Files ?? new List<FileEntry>();
-            var pending = new List<FileEntry>();
-            for (int i = 0; i < files.Count; i++)
+            // Off the caller's thread, so hashing does not block the window and every report is
+            // posted before the caller resumes.
+            var pending = await Task.Run(() =>
             {
-                ct.ThrowIfCancellationRequested();
-                progress?.Report(new UpdateProgress
+                var stale = new List<FileEntry>();
+                for (int i = 0; i < files.Count; i++)
                 {
-                    Phase = UpdatePhase.Checking,
-                    Message = "Verificando arquivos... (" + (i + 1) + "/" + files.Count + ")",
-                    CurrentFile = files[i].Path,
-                    TotalFraction = (i + 1) / (double)files.Count
-                });
-                var local = new FileInfo(LocalPath(files[i].Path));
-                if (!local.Exists || local.Length != files[i].Size || fullCheck && !HashMatches(local.FullName, files[i].Hash))
-                    pending.Add(files[i]);
-            }
+                    ct.ThrowIfCancellationRequested();
+                    progress?.Report(new UpdateProgress
+                    {
+                        Phase = UpdatePhase.Checking,
+                        Message = "Verificando arquivos... (" + (i + 1) + "/" + files.Count + ")",
+                        CurrentFile = files[i].Path,
+                        TotalFraction = (i + 1) / (double)files.Count
+                    });
+                    var local = new FileInfo(LocalPath(files[i].Path));
+                    if (!local.Exists || local.Length != files[i].Size || fullCheck && !HashMatches(local.FullName, files[i].Hash))
+                        stale.Add(files[i]);
+                }
+                return stale;
+            }, ct).ConfigureAwait(false);
 
             long total = pending.Sum(f => f.Size), done = 0;
             for (int i = 0; i < pending.Count; i++)
@@ -100,7 +106,7 @@ namespace DravaVia.Launcher.Core
                     CurrentFile = entry.Path,
                     FileFraction = Fraction(read, entry.Size),
                     TotalFraction = Fraction(before + read, total)
-                }), ct);
+                }), ct).ConfigureAwait(false);
                 if (File.Exists(target)) File.Delete(target);
                 File.Move(target + ".part", target);
                 done += entry.Size;
@@ -121,7 +127,7 @@ namespace DravaVia.Launcher.Core
                 CurrentFile = "launcher.exe",
                 FileFraction = Fraction(read, launcher.Size),
                 TotalFraction = Fraction(read, launcher.Size)
-            }), ct);
+            }), ct).ConfigureAwait(false);
             var old = exePath + ".old";
             if (File.Exists(old)) File.Delete(old);
             File.Move(exePath, old);
@@ -143,7 +149,7 @@ namespace DravaVia.Launcher.Core
             using (response)
             {
                 response.EnsureSuccessStatusCode();
-                using (var stream = await response.Content.ReadAsStreamAsync())
+                using (var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
                     return Manifest.Parse<T>(stream);
             }
         }
@@ -153,18 +159,18 @@ namespace DravaVia.Launcher.Core
         /// </summary>
         private async Task DownloadAsync(string relative, string temp, long size, string hash, Action<long> onProgress, CancellationToken ct)
         {
-            using (var response = await Http.GetAsync(Url(relative), HttpCompletionOption.ResponseHeadersRead, ct))
+            using (var response = await Http.GetAsync(Url(relative), HttpCompletionOption.ResponseHeadersRead, ct).ConfigureAwait(false))
             {
                 response.EnsureSuccessStatusCode();
-                using (var source = await response.Content.ReadAsStreamAsync())
+                using (var source = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
                 using (var target = new FileStream(temp, FileMode.Create, FileAccess.Write))
                 {
                     var buffer = new byte[81920];
                     long read = 0;
                     int n;
-                    while ((n = await source.ReadAsync(buffer, 0, buffer.Length, ct)) > 0)
+                    while ((n = await source.ReadAsync(buffer, 0, buffer.Length, ct).ConfigureAwait(false)) > 0)
                     {
-                        await target.WriteAsync(buffer, 0, n, ct);
+                        await target.WriteAsync(buffer, 0, n, ct).ConfigureAwait(false);
                         read += n;
                         onProgress(read);
                     }
