@@ -143,7 +143,7 @@ namespace DravaVia.Launcher.UI
                 fileFraction = totalFraction = 1;
                 canStart = true;
             }
-            catch (OperationCanceledException) { }
+            catch (OperationCanceledException) when (cts.IsCancellationRequested) { }
             catch (Exception ex)
             {
                 SetMessage(ex is IOException ? ex.Message : "Não foi possível atualizar: " + ex.Message, Theme.Red);

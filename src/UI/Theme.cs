@@ -54,11 +54,14 @@ namespace DravaVia.Launcher.UI
 
         /// <summary>
         /// Sizes are in pixels, not points, so text keeps its size whatever the DPI; an unsupported
-        /// style falls back to Regular.
+        /// style falls back to Regular, or to Bold, Italic or Bold Italic in that order when the family
+        /// has no Regular (a family loaded from a bold font file alone).
         /// </summary>
         public static Font Font(FontFamily family, float px, FontStyle style = FontStyle.Regular)
         {
             var s = family.IsStyleAvailable(style) ? style : FontStyle.Regular;
+            foreach (var fallback in new[] { FontStyle.Bold, FontStyle.Italic, FontStyle.Bold | FontStyle.Italic })
+                if (!family.IsStyleAvailable(s) && family.IsStyleAvailable(fallback)) s = fallback;
             return new Font(family, px, s, GraphicsUnit.Pixel);
         }
 
