@@ -16,7 +16,7 @@ namespace DravaVia.Launcher.Core
         /// <summary>
         /// UTF-8 without a byte-order mark.
         /// </summary>
-        private static readonly Encoding Ascii = new UTF8Encoding(false);
+        private static readonly Encoding Utf8NoBom = new UTF8Encoding(false);
 
         private GameConfig(string path, List<string> lines)
         {
@@ -36,7 +36,7 @@ namespace DravaVia.Launcher.Core
                 string template = Path.Combine(clientDirectory, "config.ini.template");
                 if (File.Exists(template)) File.Copy(template, path);
             }
-            var lines = File.Exists(path) ? File.ReadAllLines(path, Ascii).ToList() : new List<string>();
+            var lines = File.Exists(path) ? File.ReadAllLines(path, Utf8NoBom).ToList() : new List<string>();
             return new GameConfig(path, lines);
         }
 
@@ -82,7 +82,7 @@ namespace DravaVia.Launcher.Core
 
         public void Save()
         {
-            File.WriteAllLines(path, lines, Ascii);
+            File.WriteAllLines(path, lines, Utf8NoBom);
         }
 
         private int FindSection(string section)
