@@ -81,7 +81,7 @@ namespace DravaVia.Launcher.UI
         // ---- frameless window that can still be minimized ----
         protected override CreateParams CreateParams
         {
-            get { var cp = base.CreateParams; cp.Style |= unchecked((int)0x00020000u) /*WS_MINIMIZEBOX*/; return cp; }
+            get { var cp = base.CreateParams; cp.Style |= 0x00020000 /*WS_MINIMIZEBOX*/; return cp; }
         }
 
         protected override void OnLoad(EventArgs e)
