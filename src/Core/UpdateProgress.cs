@@ -1,6 +1,3 @@
-using System.Net.Http;
-using System.Security.Cryptography;
-
 namespace DravaVia.Launcher.Core
 {
     /// <summary>
