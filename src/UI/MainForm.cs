@@ -288,7 +288,7 @@ namespace DravaVia.Launcher.UI
                 if (hover == "news" + i)
                     using (var b = new SolidBrush(Theme.PanelHover)) g.FillRectangle(b, row);
                 if (i > 0)
-                    using (var pen = new Pen(ColorTranslator.FromHtml("#1f1911")))
+                    using (var pen = new Pen(Theme.PanelHover))
                         g.DrawLine(pen, row.X, row.Y, row.Right, row.Y);
 
                 var tag = (item.Tag ?? "INFO").ToUpperInvariant();

@@ -146,7 +146,7 @@ namespace DravaVia.Launcher.UI
             {
                 var colors = hover
                     ? new[] { ColorTranslator.FromHtml("#fff0bd"), ColorTranslator.FromHtml("#d99d45"), ColorTranslator.FromHtml("#b88434") }
-                    : new[] { ColorTranslator.FromHtml("#f6dc98"), ColorTranslator.FromHtml("#c28a36"), ColorTranslator.FromHtml("#a5752c") };
+                    : new[] { ColorTranslator.FromHtml("#f6dc98"), Accent, ColorTranslator.FromHtml("#a5752c") };
                 // Three colour stops, with the middle tone at 55% of the height.
                 var blend = new ColorBlend { Colors = colors, Positions = new[] { 0F, 0.55F, 1F } };
                 fill.InterpolationColors = blend;
